@@ -1,0 +1,89 @@
+using System;
+using System.Linq;
+using System.Net.Http;
+using System.Net;
+using System.Text;
+using System.Threading.Tasks;
+using System.Web.Http;
+
+namespace Win7.Quasanix.Controller
+{
+    public class Test1Controller : ApiController
+    {
+        private async Task<object> InitServiceClient(HttpRequestMessage request)
+        {
+            string[] keys = new string[] { "path", "Connection", "Host" };
+            Uri baseAddress = new Uri( request.Headers.GetValues("path").FirstOrDefault());
+            HttpClientHandler handler = new HttpClientHandler() { AutomaticDecompression = DecompressionMethods.GZip };
+            using (HttpClient httpClient = new HttpClient(handler))
+            {
+                httpClient.DefaultRequestHeaders.Host = baseAddress.Host;
+
+                foreach (var header in request.Headers)
+                {
+                    if (!keys.Contains(header.Key))
+                    {
+                        httpClient.DefaultRequestHeaders.Add(header.Key, header.Value);
+                    }
+                }
+                switch (request.Method.Method)
+                {
+                    case "GET":
+                        {
+                            await httpClient.GetAsync(baseAddress);
+                        }
+                        break;
+                    case "PUT":
+                        {
+                            await httpClient.PutAsync(baseAddress, request.Content);
+                        }
+                        break;
+
+                    case "POST":
+                        {
+                            await httpClient.PostAsync(baseAddress, request.Content);
+                        }
+                        break;
+                    case "DELETE":
+                        {
+                            await httpClient.DeleteAsync(baseAddress);
+                        }
+                        break;
+                    default:
+                        {
+                            await httpClient.GetAsync(baseAddress);
+                        }
+                        break;
+                }
+                var res = await request.Content.ReadAsStringAsync();
+                string res1 = res;
+                System.IO.File.AppendAllText("D:\\log.txt", res1, Encoding.Default);
+                return res1;
+            }
+        }
+
+        [HttpGet, ActionName("quasanix")]
+        public async Task<object> GetQuasanix()
+        {
+            return await InitServiceClient( this.Request);
+        }
+
+        [HttpPost, ActionName("quasanix")]
+        public async Task<object> PostQuasanix(object postDate)
+        {
+            return await InitServiceClient(this.Request);
+        }
+        [HttpPut, ActionName("quasanix")]
+
+        public async Task<object> PutQuasanix(object postDate)
+        {
+            return await InitServiceClient(this.Request);
+        }
+        [HttpDelete, ActionName("quasanix")]
+
+        public async Task<object> DeleteQuasanix()
+        {
+            return await InitServiceClient(this.Request);
+        }
+    }
+}

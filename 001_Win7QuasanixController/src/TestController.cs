@@ -1,0 +1,63 @@
+using System;
+using System.Net.Http;
+using System.Net;
+using System.Text;
+using System.Web.Http;
+using System.IO;
+
+namespace Win7.Quasanix.Controller
+{
+    public class TestController : ApiController
+    {
+        private object InitServiceClient(HttpRequestMessage request, Action<HttpWebRequest> extend)
+        {
+            return new object();
+        }
+
+        [HttpGet, ActionName("quasanix")]
+        public object GetQuasanix()
+        {
+            return InitServiceClient(this.Request,null);
+        }
+
+
+        [HttpPost, ActionName("quasanix")]
+        public object PostQuasanix(object postDate)
+        {
+            return InitServiceClient(this.Request, httpRequest =>
+            {
+                byte[] data = Encoding.UTF8.GetBytes(postDate.ToString());
+                if (data != null)
+                {
+                    httpRequest.ContentType = "application/x-www-form-urlencoded";
+                    httpRequest.ContentLength = data.Length;
+                    using (Stream stream = httpRequest.GetRequestStream())
+                        stream.Write(data, 0, data.Length);
+                }
+            });
+        }
+
+        [HttpPut, ActionName("quasanix")]
+        public object PutQuasanix(object postDate)
+        {
+            return InitServiceClient(this.Request, httpRequest =>
+            {
+                byte[] data = Encoding.UTF8.GetBytes(postDate.ToString());
+                if (data != null)
+                {
+                    httpRequest.ContentType = "application/x-www-form-urlencoded";
+                    httpRequest.ContentLength = data.Length;
+                    using (Stream stream = httpRequest.GetRequestStream())
+                        stream.Write(data, 0, data.Length);
+                }
+            });
+        }
+
+        [HttpDelete, ActionName("quasanix")]
+        public object DeleteQuasanix()
+        {
+            return InitServiceClient(this.Request, null);
+        }
+
+    }
+}
