@@ -26,36 +26,37 @@ namespace Win7.Quasanix.Controller
                         httpClient.DefaultRequestHeaders.Add(header.Key, header.Value);
                     }
                 }
+                HttpResponseMessage response;
                 switch (request.Method.Method)
                 {
                     case "GET":
                         {
-                            await httpClient.GetAsync(baseAddress);
+                            response = await httpClient.GetAsync(baseAddress);
                         }
                         break;
                     case "PUT":
                         {
-                            await httpClient.PutAsync(baseAddress, request.Content);
+                            response = await httpClient.PutAsync(baseAddress, request.Content);
                         }
                         break;
 
                     case "POST":
                         {
-                            await httpClient.PostAsync(baseAddress, request.Content);
+                            response = await httpClient.PostAsync(baseAddress, request.Content);
                         }
                         break;
                     case "DELETE":
                         {
-                            await httpClient.DeleteAsync(baseAddress);
+                            response = await httpClient.DeleteAsync(baseAddress);
                         }
                         break;
                     default:
                         {
-                            await httpClient.GetAsync(baseAddress);
+                            response = await httpClient.GetAsync(baseAddress);
                         }
                         break;
                 }
-                var res = await request.Content.ReadAsStringAsync();
+                var res = await response.Content.ReadAsStringAsync();
                 string res1 = res;
                 System.IO.File.AppendAllText("D:\\log.txt", res1, Encoding.Default);
                 return res1;

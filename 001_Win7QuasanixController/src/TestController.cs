@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net.Http;
 using System.Net;
 using System.Text;
@@ -11,7 +12,13 @@ namespace Win7.Quasanix.Controller
     {
         private object InitServiceClient(HttpRequestMessage request, Action<HttpWebRequest> extend)
         {
-            return new object();
+            HttpWebRequest httpRequest = (HttpWebRequest)WebRequest.Create(request.Headers.GetValues("path").First());
+            httpRequest.Method = request.Method.Method;
+            if (extend != null)
+                extend(httpRequest);
+            using (WebResponse response = httpRequest.GetResponse())
+            using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+                return reader.ReadToEnd();
         }
 
         [HttpGet, ActionName("quasanix")]
