@@ -1,0 +1,11 @@
+namespace Win7.Services.Client {
+    public class BaseMessage {
+        public int FromUser { get; set; }
+
+        public string Content { get; set; }
+
+        public override string ToString() {
+            return this.Content;
+        }
+    }
+}
