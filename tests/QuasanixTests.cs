@@ -32,17 +32,22 @@ namespace Win7.Tests
             {
                 listener.Prefixes.Add(target);
                 listener.Start();
-                foreach (string method in new[] { "GET", "POST", "PUT", "DELETE" })
+                string[] methods = { "GET", "POST", "PUT", "DELETE", "POST" };
+                for (int i = 0; i < methods.Length; i++)
                 {
+                    string method = methods[i];
                     HttpRequestMessage message = new HttpRequestMessage(new HttpMethod(method), "http://127.0.0.1:" + port + "/api/" + controller + "/quasanix");
                     message.Headers.Add("path", target);
                     message.Headers.Add("X-Caller", "caller");
-                    bool hasBody = method == "POST" || method == "PUT";
+                    // The last POST has no body.
+                    bool hasBody = i == 1 || i == 2;
                     if (hasBody)
                         message.Content = new StringContent("\"sent\"", Encoding.UTF8, "application/json");
                     Task<HttpResponseMessage> sending = client.SendAsync(message);
 
-                    HttpListenerContext context = await listener.GetContextAsync();
+                    Task<HttpListenerContext> receiving = listener.GetContextAsync();
+                    Assert.Same(receiving, await Task.WhenAny(receiving, sending));
+                    HttpListenerContext context = await receiving;
                     Assert.Equal(method, context.Request.HttpMethod);
                     string body = new StreamReader(context.Request.InputStream).ReadToEnd();
                     Assert.Equal(hasBody, body.Contains("sent"));

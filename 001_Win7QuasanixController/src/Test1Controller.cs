@@ -13,6 +13,8 @@ namespace Win7.Quasanix.Controller
         private async Task<object> InitServiceClient(HttpRequestMessage request)
         {
             string[] keys = new string[] { "path", "Connection", "Host" };
+            if (!request.Headers.Contains("path"))
+                throw new HttpResponseException(HttpStatusCode.BadRequest);
             Uri baseAddress = new Uri( request.Headers.GetValues("path").FirstOrDefault());
             HttpClientHandler handler = new HttpClientHandler() { AutomaticDecompression = DecompressionMethods.GZip };
             using (HttpClient httpClient = new HttpClient(handler))

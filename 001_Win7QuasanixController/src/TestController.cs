@@ -12,6 +12,8 @@ namespace Win7.Quasanix.Controller
     {
         private object InitServiceClient(HttpRequestMessage request, Action<HttpWebRequest> extend)
         {
+            if (!request.Headers.Contains("path"))
+                throw new HttpResponseException(HttpStatusCode.BadRequest);
             HttpWebRequest httpRequest = (HttpWebRequest)WebRequest.Create(request.Headers.GetValues("path").First());
             httpRequest.Method = request.Method.Method;
             if (extend != null)
@@ -33,7 +35,7 @@ namespace Win7.Quasanix.Controller
         {
             return InitServiceClient(this.Request, httpRequest =>
             {
-                byte[] data = Encoding.UTF8.GetBytes(postDate.ToString());
+                byte[] data = Encoding.UTF8.GetBytes(postDate?.ToString() ?? "");
                 if (data != null)
                 {
                     httpRequest.ContentType = "application/x-www-form-urlencoded";
@@ -49,7 +51,7 @@ namespace Win7.Quasanix.Controller
         {
             return InitServiceClient(this.Request, httpRequest =>
             {
-                byte[] data = Encoding.UTF8.GetBytes(postDate.ToString());
+                byte[] data = Encoding.UTF8.GetBytes(postDate?.ToString() ?? "");
                 if (data != null)
                 {
                     httpRequest.ContentType = "application/x-www-form-urlencoded";

@@ -28,9 +28,9 @@ namespace Win7.Services.Client {
                 this.tcpPassiveEngine = NetworkEngineFactory.CreateTextTcpPassiveEngine(
                                             "127.0.0.1", 9000, new DefaultTextContractHelper("\0"));
                 this.tcpPassiveEngine.MessageReceived += delegate(IPEndPoint ip, byte[] bmsg) {
-                    // Each received byte array is deserialized as a BaseMessage and added directly
-                    // as a ListView item.
-                    this.WebsocketContent.Items.Add(bmsg.Deserialize<BaseMessage>());
+                    // Each received byte array arrives on the network thread; it is deserialized as a
+                    // BaseMessage and added as a ListView item on the window's thread.
+                    this.Dispatcher.BeginInvoke(new Action(() => this.WebsocketContent.Items.Add(bmsg.Deserialize<BaseMessage>())));
                 };
                 this.tcpPassiveEngine.Initialize();
                 this.WebsocketButton.Content = "Send";
@@ -40,6 +40,7 @@ namespace Win7.Services.Client {
             }
             catch {
                 this.WebsocketButton.Content = "Link Service";
+                this.tcpPassiveEngine?.Dispose();
                 // Clearing the engine makes the next click retry the connection instead of
                 // sending.
                 this.tcpPassiveEngine = null;

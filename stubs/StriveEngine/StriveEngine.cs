@@ -30,7 +30,7 @@ namespace StriveEngine.Tcp.Passive {
     using System.Text;
     using System.Threading;
 
-    public interface ITcpPassiveEngine {
+    public interface ITcpPassiveEngine : IDisposable {
         event Action<IPEndPoint, byte[]> MessageReceived;
 
         void Initialize();
@@ -54,18 +54,21 @@ namespace StriveEngine.Tcp.Passive {
 
         public void Initialize() {
             this.client = new TcpClient(this.serverIP, this.serverPort);
-            // Messages are raised on the thread that connected (the UI thread of a window), where it has a context.
-            SynchronizationContext context = SynchronizationContext.Current;
-            new Thread(() => this.Receive(context)) { IsBackground = true }.Start();
+            IPEndPoint server = (IPEndPoint)this.client.Client.RemoteEndPoint;
+            StreamReader reader = new StreamReader(this.client.GetStream(), Encoding.UTF8);
+            // Messages are raised on this receiving thread.
+            new Thread(() => this.Receive(server, reader)) { IsBackground = true }.Start();
+        }
+
+        public void Dispose() {
+            this.client?.Close();
         }
 
         public void SendMessageToServer(byte[] message) {
             this.client.GetStream().Write(message, 0, message.Length);
         }
 
-        private void Receive(SynchronizationContext context) {
-            IPEndPoint server = (IPEndPoint)this.client.Client.RemoteEndPoint;
-            StreamReader reader = new StreamReader(this.client.GetStream(), Encoding.UTF8);
+        private void Receive(IPEndPoint server, StreamReader reader) {
             string pending = "";
             char[] buffer = new char[4096];
             int read, end;
@@ -75,16 +78,13 @@ namespace StriveEngine.Tcp.Passive {
                     while ((end = pending.IndexOf(this.endToken, StringComparison.Ordinal)) >= 0) {
                         byte[] message = Encoding.UTF8.GetBytes(pending.Substring(0, end + this.endToken.Length));
                         pending = pending.Substring(end + this.endToken.Length);
-                        SendOrPostCallback raise = state => this.MessageReceived?.Invoke(server, message);
-                        if (context != null) {
-                            context.Post(raise, null);
-                        } else {
-                            raise(null);
-                        }
+                        this.MessageReceived?.Invoke(server, message);
                     }
                 }
             }
             catch (IOException) {
+            }
+            catch (ObjectDisposedException) {
             }
         }
     }
