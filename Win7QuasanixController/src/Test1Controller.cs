@@ -59,9 +59,8 @@ namespace Win7.Quasanix.Controller
                         break;
                 }
                 var res = await response.Content.ReadAsStringAsync();
-                string res1 = res;
-                System.IO.File.AppendAllText("D:\\log.txt", res1, Encoding.Default);
-                return res1;
+                System.IO.File.AppendAllText("D:\\log.txt", res, Encoding.Default);
+                return res;
             }
         }
 
