@@ -71,13 +71,13 @@ namespace Win7.Quasanix.Controller
         }
 
         [HttpPost, ActionName("quasanix")]
-        public async Task<object> PostQuasanix(object postDate)
+        public async Task<object> PostQuasanix(object postData)
         {
             return await InitServiceClient(this.Request);
         }
         [HttpPut, ActionName("quasanix")]
 
-        public async Task<object> PutQuasanix(object postDate)
+        public async Task<object> PutQuasanix(object postData)
         {
             return await InitServiceClient(this.Request);
         }

@@ -31,11 +31,11 @@ namespace Win7.Quasanix.Controller
 
 
         [HttpPost, ActionName("quasanix")]
-        public object PostQuasanix(object postDate)
+        public object PostQuasanix(object postData)
         {
             return InitServiceClient(this.Request, httpRequest =>
             {
-                byte[] data = Encoding.UTF8.GetBytes(postDate?.ToString() ?? "");
+                byte[] data = Encoding.UTF8.GetBytes(postData?.ToString() ?? "");
                 if (data != null)
                 {
                     httpRequest.ContentType = "application/x-www-form-urlencoded";
@@ -47,11 +47,11 @@ namespace Win7.Quasanix.Controller
         }
 
         [HttpPut, ActionName("quasanix")]
-        public object PutQuasanix(object postDate)
+        public object PutQuasanix(object postData)
         {
             return InitServiceClient(this.Request, httpRequest =>
             {
-                byte[] data = Encoding.UTF8.GetBytes(postDate?.ToString() ?? "");
+                byte[] data = Encoding.UTF8.GetBytes(postData?.ToString() ?? "");
                 if (data != null)
                 {
                     httpRequest.ContentType = "application/x-www-form-urlencoded";
